@@ -7,8 +7,7 @@ using UnityEngine;
 public class PredictableNetworkBehaviour : NetworkBehaviour
 {
     /// <summary>
-    /// Registry shared by every instance; OnDestroy removes this instance, but nothing shown here
-    /// adds to it.
+    /// Registry shared by every instance; Awake adds this instance and OnDestroy removes it.
     /// </summary>
     public static List<PredictableNetworkBehaviour> PredictableNetworkBehaviours = new();
 
@@ -34,6 +33,19 @@ public class PredictableNetworkBehaviour : NetworkBehaviour
 
     protected virtual void OnDisable()
     {
+    }
+
+    protected void Awake()
+    {
+        PredictableNetworkBehaviours.Add(this);
+    }
+
+    protected void FixedUpdate()
+    {
+        // The first registered instance steps them all, once a tick.
+        if (PredictableNetworkBehaviours[0] == this)
+            foreach (var p in PredictableNetworkBehaviours.ToArray())
+                p.PredictionStep();
     }
 
     protected void OnDestroy()

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PLAYER_WeaponScript : MonoBehaviour
+{
+    public int wv_magazineSize;
+    public int currentAmmo;
+}
