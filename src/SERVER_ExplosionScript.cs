@@ -83,7 +83,7 @@ public class SERVER_ExplosionScript : MonoBehaviour
                     
                     simulateExplosion(0, transform.position, player, source, source.IsServerInitialized,
                         wv_selfExplosionKnockback, wv_explosionKnockback, isSource);
-                    player.escr.S_Damage(source == player ? wv_selfDamage : wv_damage, source);
+                    player.escr.S_Damage(isSource ? wv_selfDamage : wv_damage, source);
                 }
                 else
                 {
