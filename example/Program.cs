@@ -1,5 +1,4 @@
-// The start, playing the host: builds in code what a scene would hold, fires grenades (args[0], 1) from one player at
-// another and runs the engine stand-in's loop until each blast is gone; with "client", every object is client-only.
+// The start, playing the host: builds the scene in code, fires grenades and runs the engine stand-in's loop (README.md).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -46,7 +45,7 @@ public static class Scene
     }
 
     // An entity two units tall on layer 3 with health bars; a player also gets its script, a head and two weapons.
-    // A client-only entity starts with the health that the server would have synced.
+    // A client-only entity starts with the health the server would sync.
     public static SERVER_EntityScript Entity(string name, Vector3 position, bool player, bool owner, bool onServer)
     {
         var body = new GameObject(name) { layer = 3 };

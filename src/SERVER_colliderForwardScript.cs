@@ -25,6 +25,8 @@ public class SERVER_colliderForwardScript : NetworkBehaviour
 
     public bool hasHits()
     {
+        // A collider destroyed or disabled inside the trigger gets no exit, so it is dropped here.
+        hits.RemoveAll(h => h == null || !h.enabled || !h.gameObject.activeInHierarchy);
         return hits.Count > 0;
     }
 }

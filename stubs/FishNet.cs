@@ -13,7 +13,6 @@ namespace FishNet.Managing.Timing
 
     public struct PreciseTick { public uint Tick; }
 
-    // One tick per fixed step of the engine's loop.
     public class TimeManager { public PreciseTick GetPreciseTick(TickType tickType) => new() { Tick = (uint)UnityEngine.Time.frameCount }; }
 }
 
@@ -23,7 +22,6 @@ namespace FishNet.Object
 
     public class NetworkBehaviour : UnityEngine.MonoBehaviour
     {
-        // Set by whoever spawns the object: a host's by default.
         public bool IsServerInitialized = true;
         public bool IsOwner;
         public TimeManager TimeManager { get; } = new();

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine, which can't be had here: a plain world, loop and physics that let the scripts run.
-// A step is a fixed step of 1/60 s and a frame; children follow their parent's position only; colliders are unscaled
-// boxes.
+// A step is one fixed step and frame; children follow only their parent's position; colliders are unscaled boxes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +19,7 @@ public class Object
     public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || (a is null || a.destroyed) && (b is null || b.destroyed);
     public static bool operator !=(Object a, Object b) => !(a == b);
 
-    // Copies the object, its components and children, pointing their fields and lists into the copy; the copy is live.
+    // A deep copy, its fields and lists pointed into the copy; the copy is live.
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
     {
         var map = new Dictionary<Object, Object>();
@@ -65,6 +64,7 @@ public class GameObject : Object
     internal List<Component> components = new();
     internal bool active = true;
     internal bool live => active && !destroyed && (transform.up is null || transform.up.gameObject.live);
+    public bool activeInHierarchy => live;
 
     public GameObject(string name)
     {
@@ -149,7 +149,9 @@ public static class Engine
             where a.gameObject != o.gameObject && a.Distance(o) == 0
             select (a, o)).ToHashSet();
         foreach (var (a, o) in now.Except(touching)) Send(a.gameObject, "OnTriggerEnter", o);
-        foreach (var (a, o) in touching.Except(now)) Send(a.gameObject, "OnTriggerExit", o);
+        // As in Unity, a collider destroyed or disabled inside sends no exit.
+        foreach (var (a, o) in touching.Except(now).Where(p => new[] { p.Item1, p.Item2 }.All(Boxes().Contains)))
+            Send(a.gameObject, "OnTriggerExit", o);
         touching = now;
         foreach (var b in Behaviours(true)) Send(b, "LateUpdate");
         foreach (var g in doomed.ToList()) Kill(g);
@@ -159,7 +161,7 @@ public static class Engine
     static List<MonoBehaviour> Behaviours(bool started) => world.Where(g => g.live).SelectMany(g => g.components)
         .OfType<MonoBehaviour>().Where(b => b.started == started).ToList();
 
-    internal static IEnumerable<BoxCollider> Boxes() => world.Where(g => g.live).SelectMany(g => g.components).OfType<BoxCollider>();
+    internal static IEnumerable<BoxCollider> Boxes() => world.Where(g => g.live).SelectMany(g => g.components).OfType<BoxCollider>().Where(b => b.enabled);
     internal static List<GameObject> Children(GameObject g) => world.Where(w => w.transform.up == g.transform).ToList();
 
     static void Kill(GameObject g)
@@ -192,7 +194,7 @@ public static class Time
     public static int frameCount { get; internal set; }
 }
 
-public class Collider : Component { public bool isTrigger; }
+public class Collider : Component { public bool isTrigger, enabled = true; }
 
 public class BoxCollider : Collider
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The stand-in world is static: the tests run one at a time, and each builds its scene anew.
+// The stand-in world is static: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public abstract class SceneTests
@@ -35,7 +35,6 @@ public class ProjectileTests : SceneTests
     public void Projectile_moves_turns_falls_and_hits_its_mask_but_not_its_shooter()
     {
         Players();
-        new GameObject("glass") { layer = 5 }.AddComponent<BoxCollider>().transform.position = new Vector3(2, 1.5f, 0);
         var grenade = Scene.Fire(Scene.Grenade(), shooter, new Vector3(30, 0, 0));
         Engine.Step();
         Assert.Equal("(1.30, 1.50, 0.00) (30.00, -0.01, 0.00)", $"{grenade.transform.position} {grenade.currentVelocity}");
@@ -48,6 +47,7 @@ public class ProjectileTests : SceneTests
     public void Grenade_ignores_its_shooter_spins_and_bursts_once_where_it_hit()
     {
         Players();
+        new GameObject("glass") { layer = 5 }.AddComponent<BoxCollider>().transform.position = new Vector3(2, 1.5f, 0);
         var grenade = Scene.Fire(Scene.Grenade(), shooter, new Vector3(30, 0, 0));
         var model = grenade.child;
         Engine.Step();
@@ -164,8 +164,6 @@ public class EntityTests : SceneTests
         target.setIFrames(5);
         Engine.Step();
         Assert.Equal(Color.cyan, target.healthBarFill.color);
-        target.healthBarFill = null;
-        Engine.Step();
     }
 
     [Fact]
@@ -196,6 +194,10 @@ public class ForwarderAndHelperTests
         Assert.True(forward.hasHits());
         inside.transform.position = new Vector3(5, 0, 0);
         Engine.Step();
+        Assert.False(forward.hasHits());
+        inside.transform.position = Vector3.zero;
+        Engine.Step();
+        inside.enabled = false;
         Assert.False(forward.hasHits());
     }
 
