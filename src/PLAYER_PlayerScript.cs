@@ -23,7 +23,7 @@ public class PLAYER_PlayerScript : PredictableNetworkBehaviour
 
     public PreciseTick CurrentPreciseTick => TimeManager.GetPreciseTick(TickType.Tick);
 
-    public record cacheExplosion(int type, Vector3 projectilePosition, PLAYER_PlayerScript target,
+    public record cacheExplosion(int type, Vector3 projectilePosition, PLAYER_PlayerScript player,
         SERVER_EntityScript source, bool doDamage, float selfKnockback, float knockback, bool isSource);
 
     public override void PredictionStep()
@@ -38,7 +38,7 @@ public class PLAYER_PlayerScript : PredictableNetworkBehaviour
         // Blasts queued under this tick are applied with their own arguments, then dropped.
         if (explosionCache.Remove(CurrentPreciseTick.Tick, out var explosions))
             foreach (var e in explosions)
-                SERVER_ExplosionScript.simulateExplosion(e.type, e.projectilePosition, e.target, e.source, e.doDamage,
+                SERVER_ExplosionScript.simulateExplosion(e.type, e.projectilePosition, e.player, e.source, e.doDamage,
                     e.selfKnockback, e.knockback, e.isSource);
     }
 

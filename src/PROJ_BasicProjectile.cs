@@ -1,7 +1,6 @@
 using FishNet.Managing.Timing;
 using Unity.Collections;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 
 public class PROJ_BasicProjectile : MonoBehaviour
@@ -21,7 +20,7 @@ public class PROJ_BasicProjectile : MonoBehaviour
     private int life = 60 * 60;
     protected int moveTicksPassed;
     private int currentStep;
-    private int stepWhenExplosionOccured;
+    private int stepWhenExplosionOccurred;
     private float _passedTime;
 
     protected virtual void Start()

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using FishNet.Managing.Timing;
 using FishNet.Object;
-using FishNet.Transporting;
-using UnityEngine;
 
 public class PredictableNetworkBehaviour : NetworkBehaviour
 {

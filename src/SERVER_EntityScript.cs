@@ -1,4 +1,3 @@
-using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using Unity.Collections;
@@ -40,11 +39,11 @@ public class SERVER_EntityScript : NetworkBehaviour
     public void setIFrames(int newValue)
     {
         S_iframes = newValue;
-        recieveIFrames_RPC(newValue);
+        receiveIFrames_RPC(newValue);
     }
 
     [ObserversRpc]
-    public void recieveIFrames_RPC(int newValue)
+    public void receiveIFrames_RPC(int newValue)
     {
         S_iframes = newValue;
     }
@@ -161,7 +160,7 @@ public class SERVER_EntityScript : NetworkBehaviour
         }
     }
 
-    public void sendDamage(float prev, float next, bool idk)
+    public void sendDamage(float prev, float next, bool asServer)
     {
         // Fires only for the owner and passes the change as a fraction of max health; healing
         // gives a negative value.

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using FishNet.Managing;
-using FishNet.Object;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -48,8 +45,8 @@ public class SERVER_ExplosionScript : MonoBehaviour
         // z reaches 1 after wv_explosionLength seconds, and the scale grows linearly to
         // wv_explosionWidthMultiplier.
         sizeLerpXZ.z += Time.fixedDeltaTime / wv_explosionLength;
-        var i_f = sizeLerpXZ.z * wv_explosionWidthMultiplier;
-        transform.localScale = new Vector3(i_f, i_f, i_f);
+        var scale = sizeLerpXZ.z * wv_explosionWidthMultiplier;
+        transform.localScale = new Vector3(scale, scale, scale);
     }
 
     protected virtual void Explode()
@@ -62,8 +59,7 @@ public class SERVER_ExplosionScript : MonoBehaviour
             explosionSoundVolume * CLIENT_ClientSettingsScript.Instance.cv_globalVolume);
 
         print(transform.position);
-        var objs = GameObject.FindGameObjectsWithTag("Player").ToList();
-        foreach (var obj in objs)
+        foreach (var obj in GameObject.FindGameObjectsWithTag("Player"))
         {
             var player = obj.GetComponent<PLAYER_PlayerScript>();
 
@@ -99,11 +95,9 @@ public class SERVER_ExplosionScript : MonoBehaviour
         }
     }
 
-    public static void simulateExplosion(int type, Vector3 projectilePosition, PLAYER_PlayerScript target,
+    public static void simulateExplosion(int type, Vector3 projectilePosition, PLAYER_PlayerScript player,
         SERVER_EntityScript source, bool doDamage, float selfKnockback, float knockback, bool isSource)
     {
-        var player = target;
-
         if (type == 0)
         {
             var direction = player.transform.position - new Vector3(0, player.transform.localScale.y, 0) -

@@ -3,10 +3,6 @@
 using System;
 using FishNet.Managing.Timing;
 
-namespace FishNet.Connection { }
-namespace FishNet.Transporting { }
-namespace FishNet.Managing { }
-
 namespace FishNet.Managing.Timing
 {
     public enum TickType { Tick }
