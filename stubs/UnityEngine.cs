@@ -27,7 +27,7 @@ public class Object
         foreach (var n in map.Values)
             for (var t = n.GetType(); t != null; t = t.BaseType)
                 foreach (var f in t.GetFields(Fields)) f.SetValue(n, Remap(f.GetValue(n), map));
-        (root.transform.up, root.transform.position, root.transform.rotation) = (null, position, rotation);
+        (root.transform.parent, root.transform.position, root.transform.rotation) = (null, position, rotation);
         foreach (var b in map.Values.OfType<MonoBehaviour>()) { b.started = false; Engine.Send(b, "Awake"); }
         return (T)map[original];
     }
@@ -63,7 +63,7 @@ public class GameObject : Object
     public readonly Transform transform;
     internal List<Component> components = new();
     internal bool active = true;
-    internal bool live => active && !destroyed && (transform.up is null || transform.up.gameObject.live);
+    internal bool live => active && !destroyed && (transform.parent is null || transform.parent.gameObject.live);
     public bool activeInHierarchy => live;
 
     public GameObject(string name)
@@ -107,20 +107,19 @@ public class MonoBehaviour : Component
 public class Transform : Component
 {
     Vector3 local;
-    internal Transform up;
     public Quaternion rotation = Quaternion.identity;
     public Vector3 localScale = new(1, 1, 1);
 
     public Vector3 position
     {
-        get => up is null ? local : up.position + local;
-        set => local = up is null ? value : value - up.position;
+        get => parent is null ? local : parent.position + local;
+        set => local = parent is null ? value : value - parent.position;
     }
 
     public Transform parent
     {
-        get => up;
-        set { var p = position; up = value; position = p; }
+        get;
+        set { var p = position; field = value; position = p; }
     }
 
     public void Rotate(float x, float y, float z) => rotation *= Quaternion.Euler(x, y, z);
@@ -162,7 +161,7 @@ public static class Engine
         .OfType<MonoBehaviour>().Where(b => b.started == started).ToList();
 
     internal static IEnumerable<BoxCollider> Boxes() => world.Where(g => g.live).SelectMany(g => g.components).OfType<BoxCollider>().Where(b => b.enabled);
-    internal static List<GameObject> Children(GameObject g) => world.Where(w => w.transform.up == g.transform).ToList();
+    internal static List<GameObject> Children(GameObject g) => world.Where(w => w.transform.parent == g.transform).ToList();
 
     static void Kill(GameObject g)
     {
