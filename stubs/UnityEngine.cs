@@ -19,7 +19,7 @@ public class Object
     public static bool operator ==(Object a, Object b) => ReferenceEquals(a, b) || (a is null || a.destroyed) && (b is null || b.destroyed);
     public static bool operator !=(Object a, Object b) => !(a == b);
 
-    // A deep copy, its fields and lists pointed into the copy; the copy is live.
+    // A deep copy, its fields and lists pointed into the copy; the copy is active.
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
     {
         var map = new Dictionary<Object, Object>();
@@ -63,8 +63,7 @@ public class GameObject : Object
     public readonly Transform transform;
     internal List<Component> components = new();
     internal bool active = true;
-    internal bool live => active && !destroyed && (transform.parent is null || transform.parent.gameObject.live);
-    public bool activeInHierarchy => live;
+    public bool activeInHierarchy => active && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
     public GameObject(string name)
     {
@@ -84,7 +83,7 @@ public class GameObject : Object
     }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-    public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.world.Where(g => g.live && g.tag == tag).ToArray();
+    public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.world.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 }
 
 public class Component : Object
@@ -144,12 +143,13 @@ public static class Engine
         Time.frameCount++;
         foreach (var b in Behaviours(false)) { b.started = true; b.Spawned(); Send(b, "Start"); }
         foreach (var b in Behaviours(true)) Send(b, "FixedUpdate");
-        var now = (from a in Boxes() where a.isTrigger from o in Boxes()
+        var boxes = Boxes().ToList();
+        var now = (from a in boxes where a.isTrigger from o in boxes
             where a.gameObject != o.gameObject && a.Distance(o) == 0
             select (a, o)).ToHashSet();
         foreach (var (a, o) in now.Except(touching)) Send(a.gameObject, "OnTriggerEnter", o);
         // As in Unity, a collider destroyed or disabled inside sends no exit.
-        foreach (var (a, o) in touching.Except(now).Where(p => new[] { p.Item1, p.Item2 }.All(Boxes().Contains)))
+        foreach (var (a, o) in touching.Except(now).Where(p => boxes.Contains(p.Item1) && boxes.Contains(p.Item2)))
             Send(a.gameObject, "OnTriggerExit", o);
         touching = now;
         foreach (var b in Behaviours(true)) Send(b, "LateUpdate");
@@ -157,10 +157,10 @@ public static class Engine
         doomed.Clear();
     }
 
-    static List<MonoBehaviour> Behaviours(bool started) => world.Where(g => g.live).SelectMany(g => g.components)
+    static List<MonoBehaviour> Behaviours(bool started) => world.Where(g => g.activeInHierarchy).SelectMany(g => g.components)
         .OfType<MonoBehaviour>().Where(b => b.started == started).ToList();
 
-    internal static IEnumerable<BoxCollider> Boxes() => world.Where(g => g.live).SelectMany(g => g.components).OfType<BoxCollider>().Where(b => b.enabled);
+    internal static IEnumerable<BoxCollider> Boxes() => world.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<BoxCollider>().Where(b => b.enabled);
     internal static List<GameObject> Children(GameObject g) => world.Where(w => w.transform.parent == g.transform).ToList();
 
     static void Kill(GameObject g)
